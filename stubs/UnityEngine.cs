@@ -300,7 +300,7 @@ namespace UnityEngine.SceneManagement {
 	public static class SceneManager {
 		public static void LoadScene (int index) {
 			foreach (Component c in PlayerLoop.all)
-				c.gone = c.gameObject.gone = true;
+				Object.Destroy (c.gameObject);
 			PlayerLoop.all.Clear ();
 			PlayerLoop.routines.Clear ();
 			PlayerLoop.scenes[index] ();
