@@ -132,7 +132,7 @@ public class PlayerController : MonoBehaviour {
 			{
 				Vector3 direction = new Vector3(inputX*mmod, 0,inputY*mmod);
 
-				_rigidbody.AddForce(Camera.main.transform.TransformDirection(direction)*(movementRate));
+				_rigidbody.AddForce(Camera.main.transform.TransformDirection(direction)*(movementRate*Time.deltaTime/Time.fixedDeltaTime));
 
 			}
 
@@ -155,11 +155,11 @@ public class PlayerController : MonoBehaviour {
 
 			// While a trigger is held the model follows that hand, and on release it returns under
 			// models.
-			if(ViveController.Instance.RightTriggerDown)
+			if(ViveController.Instance && ViveController.Instance.RightTriggerDown)
 				selectedModel.parent = ViveController.Instance.Right;
-			if(ViveController.Instance.LeftTriggerDown)
+			if(ViveController.Instance && ViveController.Instance.LeftTriggerDown)
 				selectedModel.parent = ViveController.Instance.Left;
-			if(ViveController.Instance.RightTriggerUp || ViveController.Instance.LeftTriggerUp)
+			if(ViveController.Instance && (ViveController.Instance.RightTriggerUp || ViveController.Instance.LeftTriggerUp))
 			{	
 				if(models!=null)
 					selectedModel.parent = models;
@@ -171,7 +171,7 @@ public class PlayerController : MonoBehaviour {
 		//Toggle between miniature mode and 1:1 mode
 		if(models!=null)
 		{
-			if(ViveController.Instance.LeftApplicationMenuDown||ViveController.Instance.RightApplicationMenuDown
+			if((ViveController.Instance && (ViveController.Instance.LeftApplicationMenuDown||ViveController.Instance.RightApplicationMenuDown))
 		    	||Input.GetButtonDown (InputZoom)||Input.GetMouseButtonDown(0)||Input.GetMouseButtonDown(1)||Input.GetMouseButtonDown(2))
 			{
 				isActualSize = !isActualSize;
@@ -312,7 +312,7 @@ public class PlayerController : MonoBehaviour {
 				File.WriteAllBytes(Application.dataPath + "\\..\\" + fileName, bytes);
 
 				// Clean up
-				DestroyObject(rt);
+				DestroyObject(screenShot);
 
 				// Return back to the original state
 				VRSettings.showDeviceView = isShowing;

@@ -110,6 +110,10 @@ public class Tests {
 			Play (toggle);
 			Assert.NotEqual (was, player.isActualSize);
 		}
+		PlayerController keys = ViveController.Instance.GetComponent<PlayerController> ();
+		ViveController.Instance = null;
+		Play ("kZoom", "", "kZoom");
+		Assert.True (keys.isActualSize);
 	}
 
 	[Fact]
