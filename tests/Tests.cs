@@ -104,16 +104,15 @@ public class Tests {
 
 	[Fact]
 	public void EachToggleSwitchesMiniatureMode () {
+		PlayerController player = ViveController.Instance.GetComponent<PlayerController> ();
 		foreach (string toggle in new[] { "kZoom", "Mouse0", "Mouse1", "Mouse2", "LeftApplicationMenu", "RightApplicationMenu" }) {
-			PlayerController player = ViveController.Instance.GetComponent<PlayerController> ();
 			bool was = player.isActualSize;
 			Play (toggle);
 			Assert.NotEqual (was, player.isActualSize);
 		}
-		PlayerController keys = ViveController.Instance.GetComponent<PlayerController> ();
 		ViveController.Instance = null;
 		Play ("kZoom", "", "kZoom");
-		Assert.True (keys.isActualSize);
+		Assert.True (player.isActualSize);
 	}
 
 	[Fact]
