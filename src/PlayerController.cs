@@ -356,12 +356,12 @@ public class PlayerController : MonoBehaviour {
 		
 		Transform oldParent = transform.parent;
 		GameObject tmp = new GameObject();
-		Transform targetTransofrmCopy = tmp.transform;
+		Transform targetTransformCopy = tmp.transform;
 		Transform camera = Camera.main.transform;
 		
-		targetTransofrmCopy.position = targetTransform.position;
-		targetTransofrmCopy.rotation = Quaternion.Euler(0, targetTransform.rotation.eulerAngles.y, 0);
-		targetTransofrmCopy.localScale = targetTransform.localScale;
+		targetTransformCopy.position = targetTransform.position;
+		targetTransformCopy.rotation = Quaternion.Euler(0, targetTransform.rotation.eulerAngles.y, 0);
+		targetTransformCopy.localScale = targetTransform.localScale;
 
 		// The body is briefly made a child of the camera, so placing the camera carries the body
 		// with it.
@@ -370,10 +370,10 @@ public class PlayerController : MonoBehaviour {
 		
 		// The temporary object has no parent, so its local values here equal the target's world
 		// position and yaw.
-		camera.SetParent(targetTransofrmCopy.parent);
-		camera.localPosition = targetTransofrmCopy.localPosition;
-		camera.localRotation = targetTransofrmCopy.localRotation;
-		camera.localScale = targetTransofrmCopy.localScale;
+		camera.SetParent(targetTransformCopy.parent);
+		camera.localPosition = targetTransformCopy.localPosition;
+		camera.localRotation = targetTransformCopy.localRotation;
+		camera.localScale = targetTransformCopy.localScale;
 		
  		// Keeps only yaw on the body so the rig stays upright after the move.
  		transform.localRotation = Quaternion.Euler (0, transform.localRotation.eulerAngles.y, 0);
